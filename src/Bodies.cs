@@ -707,7 +707,7 @@ namespace CineCamera
             {
 
                 if (windows)
-                    return GetDiskFreeSpaceEx(root, out ulong avail, out _, out _) ? avail : -1;
+                    return GetDiskFreeSpaceEx(root, out ulong avail, out _, out _) ? avail : -1d;
                 return new DriveInfo(root).AvailableFreeSpace;
             }
             catch (Exception) { return -1; }
