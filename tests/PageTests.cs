@@ -24,4 +24,27 @@ public class PageTests
                 Assert.Equal(1, Count(page, "\"" + line + "\""));
         }
     }
+
+    [Fact]
+    public void ASettingChangedOnOneStartIsThereOnTheNext()
+    {
+        string root = Run.Folder();
+        Run.In(root, "set focal 85", "set sensor 1");
+        string said = Run.In(root, "key K alt", "frames 1", "screen");
+        Assert.Contains("\"Focal length: 85 mm\"", said);
+        Assert.Contains("\"Sensor: super 35\"", said);
+    }
+
+    // J23: the page's panel.
+    [Fact]
+    public void ThePanelReadsOutWhatTheCameraDoesAndSaysToSwitchItOnWhenOff()
+    {
+        var screens = Run.Host("key K alt", "frames 1", "screen", "set on true", "set move 2", "frames 2", "screen")
+            .Split("the game's interface:");
+        Assert.Contains("Switch the camera on, in flight, to set a path for the craft being flown.", screens[1]);
+        Assert.Contains("The camera is going round the ship. 50 mm on full frame: 27.0° from top to bottom. In focus at 30.0 m; sharp from", screens[2]);
+        Assert.Contains("No path for \"Test Ship\" yet.", screens[2]);
+        Assert.Contains("button \"Put a point here\"", screens[2]);
+        Assert.DoesNotContain("Switch the camera on", screens[2]);
+    }
 }
