@@ -43,6 +43,7 @@ namespace Host
                     case "ship": Ship(words); break;
                     case "engine": engine.GetComponent<ModuleEngines>().finalThrust = number(1); break;
                     case "lamp": lamp.GetComponent<ModuleLight>().lights[0].enabled = on(1); break;
+                    case "lose": Lose(rest(1)); break;
                     case "charge": ship.charge = number(1) * ship.chargeCapacity; break;
                     case "target":
                         FlightGlobals.fetch.VesselTarget = words[1] == "none" ? null
@@ -119,7 +120,18 @@ namespace Host
             }
         }
 
-        static string V(Vector3 v) => "(" + v.x.ToString("F2", Plain) + ", " + v.y.ToString("F2", Plain) + ", " + v.z.ToString("F2", Plain) + ")";
+        // The ship loses a part: it dies and is gone.
+        void Lose(string title)
+        {
+            var part = ship.parts.FirstOrDefault(p => p != null && p.partInfo.title == title);
+            if (part == null) { output.WriteLine("the ship has no " + title); return; }
+            part.State = PartStates.DEAD;
+            ship.parts.Remove(part);
+            UnityEngine.Object.Destroy(part.gameObject);
+        }
+
+        static string V(Vector3 v, string format = "F2")
+            => "(" + v.x.ToString(format, Plain) + ", " + v.y.ToString(format, Plain) + ", " + v.z.ToString(format, Plain) + ")";
         static string F(float v, string format = "F2") => v.ToString(format, Plain);
 
         // The last Repaint: each text and button with its place and colour, images, and the filled boxes by colour.
@@ -145,7 +157,7 @@ namespace Host
             var t = flight.transform;
             Vector3 off = t.position - ship.CoM;
             output.WriteLine("camera at " + V(t.position) + ", " + V(off) + " from the ship, " + F(off.magnitude, "F1") + " m off; looking "
-                + V(t.forward) + "; angle of view " + F(flight.FieldOfView) + "° (least " + F(flight.fovMin) + "°); heading "
+                + V(t.forward, "F3") + "; angle of view " + F(flight.FieldOfView) + "° (least " + F(flight.fovMin) + "°); heading "
                 + F(flight.camHdg * Mathf.Rad2Deg, "F1") + "°; the game's own update " + (flight.updateActive ? "on" : "off"));
             var look = Keystone.Lens.Own.Given;
             output.WriteLine(look == null ? "lens: nothing given" : "lens: on \"" + Keystone.Lens.Own.Camera.name + "\": focal " + F(look.Value.focal)

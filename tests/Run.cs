@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 static class Run
 {
@@ -45,5 +46,15 @@ static class Run
             host.WaitForExit();
             return said;
         }
+    }
+
+    // The lines of what the host printed that start so.
+    public static string[] Lines(string said, string start) => said.Split('\n').Where(l => l.StartsWith(start)).ToArray();
+
+    // The text of a camera line between two words: "at" to "from" is its place, "looking" to "angle" its aim.
+    public static string Part(string line, string from, string to)
+    {
+        int a = line.IndexOf(from + " ") + from.Length + 1;
+        return line.Substring(a, line.IndexOf(to, a) - a);
     }
 }
