@@ -44,6 +44,7 @@ namespace Host
                     case "engine": engine.GetComponent<ModuleEngines>().finalThrust = number(1); break;
                     case "lamp": lamp.GetComponent<ModuleLight>().lights[0].enabled = on(1); break;
                     case "lose": Lose(rest(1)); break;
+                    case "block": Block(on(1)); break;
                     case "charge": ship.charge = number(1) * ship.chargeCapacity; break;
                     case "target":
                         FlightGlobals.fetch.VesselTarget = words[1] == "none" ? null
@@ -130,6 +131,16 @@ namespace Host
             UnityEngine.Object.Destroy(part.gameObject);
         }
 
+        // A wall, a collider, put halfway between the flight camera and the ship's lamp, or taken away.
+        void Block(bool up)
+        {
+            UnityEngine.Object.Destroy(GameObject.Find("wall"));
+            if (!up) return;
+            var wall = new GameObject("wall");
+            wall.transform.position = (flight.transform.position + lamp.transform.position) * 0.5f;
+            wall.AddComponent<BoxCollider>().size = new Vector3(6, 6, 6);
+        }
+
         static string V(Vector3 v, string format = "F2")
             => "(" + v.x.ToString(format, Plain) + ", " + v.y.ToString(format, Plain) + ", " + v.z.ToString(format, Plain) + ")";
         static string F(float v, string format = "F2") => v.ToString(format, Plain);
@@ -175,6 +186,7 @@ namespace Host
         // What the engine was handed to draw: each camera's command buffers, their materials, and meshes drawn.
         void Drawn()
         {
+            output.WriteLine("drawn:");
             foreach (var camera in UnityEngine.Object.FindObjectsOfType<Camera>())
                 foreach (var pair in camera.CommandBuffers)
                 {
