@@ -44,7 +44,7 @@ public class FlightCamera : MonoBehaviour
 
 public class CameraManager : MonoBehaviour
 {
-    public enum CameraMode { Flight, Map, External, IVA, Internal }
+    public enum CameraMode { Flight, IVA, Internal }
 
     public static CameraManager Instance;
     public CameraMode currentCameraMode = CameraMode.Flight;

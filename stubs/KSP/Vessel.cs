@@ -5,14 +5,14 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public enum VesselType { Debris, Probe, Ship, Flag }
-public enum PartStates { IDLE, ACTIVE, DEAD }
+public enum VesselType { Debris, Ship, Flag }
+public enum PartStates { IDLE, DEAD }
 
 // A craft: a behaviour on its root part's object.
 public class Vessel : MonoBehaviour, ITargetable
 {
-    public enum Situations { LANDED = 1, SPLASHED = 2, PRELAUNCH = 4, FLYING = 8, SUB_ORBITAL = 16, ORBITING = 32, ESCAPING = 64 }
-    public enum State { INACTIVE, ACTIVE, DEAD }
+    public enum Situations { LANDED = 1, SPLASHED = 2, PRELAUNCH = 4, FLYING = 8, ORBITING = 32, ESCAPING = 64 }
+    public enum State { ACTIVE, DEAD }
 
     public readonly List<Part> parts = new List<Part>();
     public CelestialBody mainBody;

@@ -18,7 +18,7 @@ namespace Keystone
         public static Mod Register(string name, string version, string about)
         {
             var page = Find(name);
-            if (page == null) pages.Add(page = new Mod(name, version, about));
+            if (page == null) pages.Add(page = new Mod(name, version));
             return page;
         }
 
@@ -60,13 +60,13 @@ namespace Keystone
 
     public sealed class Mod
     {
-        public readonly string Name, Version, About;
+        public readonly string Name, Version;
         readonly List<object> items = new List<object>();          // headings and settings, in order
         readonly List<Setting> settings = new List<Setting>();
         readonly List<string> keys = new List<string>();
         bool advanced;
 
-        internal Mod(string name, string version, string about) { Name = name; Version = version; About = about; }
+        internal Mod(string name, string version) { Name = name; Version = version; }
 
         public IEnumerable<Setting> Settings => settings;
         // Drawn at the page's foot.

@@ -45,7 +45,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -54,7 +53,6 @@ namespace UnityEngine
             all.Add(this);
         }
 
-        public bool activeSelf => active;
         public bool activeInHierarchy => !destroyed && active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) => active = value;
 
@@ -150,7 +148,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
-        public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent
         {
@@ -185,25 +182,22 @@ namespace UnityEngine
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
 
-        static Vector3 Scaled(Vector3 v, Vector3 s) => new Vector3(v.x * s.x, v.y * s.y, v.z * s.z);
-        static Vector3 Unscaled(Vector3 v, Vector3 s) => new Vector3(v.x / s.x, v.y / s.y, v.z / s.z);
-
         public Vector3 TransformPoint(Vector3 p)
         {
-            Vector3 here = localRotation * Scaled(p, localScale) + localPosition;
+            Vector3 here = localRotation * p + localPosition;
             return above == null ? here : above.TransformPoint(here);
         }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 inParent = above == null ? p : above.InverseTransformPoint(p);
-            return Unscaled(Quaternion.Inverse(localRotation) * (inParent - localPosition), localScale);
+            return Quaternion.Inverse(localRotation) * (inParent - localPosition);
         }
 
         public Vector3 InverseTransformVector(Vector3 v)
         {
             Vector3 inParent = above == null ? v : above.InverseTransformVector(v);
-            return Unscaled(Quaternion.Inverse(localRotation) * inParent, localScale);
+            return Quaternion.Inverse(localRotation) * inParent;
         }
 
         public bool IsChildOf(Transform other)

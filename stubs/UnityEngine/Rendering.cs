@@ -13,7 +13,7 @@ namespace UnityEngine
     public enum TextureWrapMode { Repeat, Clamp }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum RenderTextureFormat { ARGB32 = 0, RGB565 = 4, ARGBHalf = 2, RGB111110Float = 22 }
-    public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
+    public enum MotionVectorGenerationMode { ForceNoMotion }
 
     public class Camera : Behaviour
     {
@@ -325,7 +325,7 @@ namespace UnityEngine
         public float spotAngle { get; set; } = 30f;
     }
 
-    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+    public enum LightType { Spot = 0, Point = 2 }
 
     public class Canvas : Behaviour { }
 }
@@ -334,10 +334,10 @@ namespace UnityEngine.Rendering
 {
     public enum CameraEvent { AfterForwardAlpha = 17, AfterImageEffects = 19, AfterEverything = 20 }
     public enum BuiltinRenderTextureType { CameraTarget = 2 }
-    public enum GraphicsDeviceType { Direct3D11 = 2, OpenGLCore = 17 }
-    public enum ShadowCastingMode { Off, On }
-    public enum LightProbeUsage { Off, BlendProbes }
-    public enum ReflectionProbeUsage { Off, BlendProbes }
+    public enum GraphicsDeviceType { OpenGLCore = 17 }
+    public enum ShadowCastingMode { Off }
+    public enum LightProbeUsage { Off }
+    public enum ReflectionProbeUsage { Off }
 
     public struct RenderTargetIdentifier
     {
