@@ -56,7 +56,7 @@ namespace Host
                     default: output.WriteLine("no such command: " + words[0]); break;
                 }
             }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
             {
                 output.WriteLine("cannot read: " + line);
             }
@@ -99,7 +99,9 @@ namespace Host
             {
                 case Toggle t: t.Value = bool.Parse(value); break;
                 case Slider s: s.Value = float.Parse(value, Plain); break;
-                case Choice c: c.Value = int.TryParse(value, out int i) ? i : Array.IndexOf(c.Options, value); break;
+                case Choice c when int.TryParse(value, out int i): c.Value = i; break;
+                case Choice c when c.Options.Contains(value): c.Value = Array.IndexOf(c.Options, value); break;
+                case Choice _: output.WriteLine("no option " + value + " for " + key); break;
                 default: output.WriteLine("no setting " + key); break;
             }
         }

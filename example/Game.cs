@@ -22,7 +22,7 @@ namespace Host
         readonly HashSet<Type> made = new HashSet<Type>();
 
         CelestialBody sun, home;
-        Vessel ship, other;
+        Vessel ship;
         FlightCamera flight;
         Camera cockpit;
         Part engine, lamp;
@@ -105,7 +105,7 @@ namespace Host
             spot.spotAngle = 60f;
             Module<ModuleLight>(lamp).lights.Add(spot);
             // A kilometre east.
-            other = Craft("Second Craft", home.GetWorldSurfacePosition(0, 1000 / (600000 * Math.PI / 180), 1), Vessel.Situations.LANDED);
+            var other = Craft("Second Craft", home.GetWorldSurfacePosition(0, 1000 / (600000 * Math.PI / 180), 1), Vessel.Situations.LANDED);
             Part("probe core", other, Vector3.zero, 1f);
             FlightGlobals.ActiveVessel = ship;
 
