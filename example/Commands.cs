@@ -35,10 +35,7 @@ namespace Host
                     case "ui": (words[1] == "hide" ? GameEvents.onHideUI : GameEvents.onShowUI).Fire(); break;
                     case "map": MapView.MapIsEnabled = on(1); break;
                     case "pause": FlightDriver.Pause = on(1); break;
-                    case "inside":
-                        CameraManager.Instance.currentCameraMode = on(1) ? CameraManager.CameraMode.IVA : CameraManager.CameraMode.Flight;
-                        cockpit.enabled = on(1);
-                        break;
+                    case "inside": Inside(on(1)); break;
                     case "picture": Picture(words[1] == "ramp" ? 0 : number(1), words[1] == "ramp"); break;
                     case "ship": Ship(words); break;
                     case "engine": engine.GetComponent<ModuleEngines>().finalThrust = number(1); break;
@@ -46,11 +43,7 @@ namespace Host
                     case "lose": Lose(rest(1)); break;
                     case "block": Block(on(1)); break;
                     case "charge": ship.charge = number(1) * ship.chargeCapacity; break;
-                    case "target":
-                        FlightGlobals.fetch.VesselTarget = words[1] == "none" ? null
-                            : (ITargetable)FlightGlobals.VesselsLoaded.FirstOrDefault(v => v.vesselName == rest(1))
-                              ?? (rest(1) == home.bodyName ? home : rest(1) == sun.bodyName ? sun : null);
-                        break;
+                    case "target": Target(rest(1)); break;
                     case "zoom": flight.SetFoV(Mathf.Clamp(number(1), flight.fovMin, flight.fovMax)); break;
                     case "capture": Time.captureFramerate = int.Parse(words[1], Plain); break;
                     default: output.WriteLine("no such command: " + words[0]); break;
@@ -99,11 +92,31 @@ namespace Host
             {
                 case Toggle t: t.Value = bool.Parse(value); break;
                 case Slider s: s.Value = float.Parse(value, Plain); break;
-                case Choice c when int.TryParse(value, out int i): c.Value = i; break;
+                case Choice c when int.TryParse(value, out int i) && i >= 0 && i < c.Options.Length: c.Value = i; break;
                 case Choice c when c.Options.Contains(value): c.Value = Array.IndexOf(c.Options, value); break;
                 case Choice _: output.WriteLine("no option " + value + " for " + key); break;
                 default: output.WriteLine("no setting " + key); break;
             }
+        }
+
+        // The cockpit view: going in, the game keeps the flight camera's angle; coming out, it puts that angle back.
+        void Inside(bool going)
+        {
+            var manager = CameraManager.Instance;
+            bool inside = manager.currentCameraMode == CameraManager.CameraMode.IVA;
+            if (going && !inside) manager.existingFlightFoV = flight.FieldOfView;
+            if (!going && inside) flight.SetFoV(manager.existingFlightFoV);
+            manager.currentCameraMode = going ? CameraManager.CameraMode.IVA : CameraManager.CameraMode.Flight;
+            cockpit.enabled = going;
+        }
+
+        // The game's target: a craft or a world by its name, or none.
+        void Target(string name)
+        {
+            var target = name == "none" ? null : (ITargetable)FlightGlobals.VesselsLoaded.FirstOrDefault(v => v.vesselName == name)
+                ?? (name == home.bodyName ? home : name == sun.bodyName ? sun : null);
+            if (target == null && name != "none") output.WriteLine("no craft or world named " + name);
+            else FlightGlobals.fetch.VesselTarget = target;
         }
 
         void Ship(string[] words)

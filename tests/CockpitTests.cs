@@ -16,4 +16,11 @@ public class CockpitTests
         Assert.Contains("In the cockpit: the cockpit's own zoom is the lens", said);
         Assert.Contains("lens: on \"Camera 00\": focal 50.00 mm", lenses[1]);
     }
+
+    [Fact]
+    public void OffInsideTheGameGivesTheFlightCameraItsAngleBackOnLeaving()
+    {
+        string said = Run.Host("set on true", "frames 2", "inside on", "frames 2", "set on false", "frames 2", "inside off", "frames 2", "camera");
+        Assert.Contains("angle of view 60.00° (least 5.00°)", said);
+    }
 }

@@ -1,6 +1,6 @@
 // A plain stand-in for the game's own assembly (Assembly-CSharp.dll cannot be had here): the flight camera, which
-// places itself behind the active ship each frame while its update is active, the camera manager, and the cockpit's
-// camera and space.
+// places itself behind the active ship as it is made and each frame while its update is active, the camera manager,
+// and the cockpit's camera and space.
 using UnityEngine;
 
 public class FlightCamera : MonoBehaviour
@@ -16,7 +16,12 @@ public class FlightCamera : MonoBehaviour
     public float FieldOfView { get; private set; } = 60f;
     public bool updateActive { get; private set; } = true;
 
-    void Awake() => fetch = this;
+    // Put in its place as the scene is built.
+    void Awake()
+    {
+        fetch = this;
+        LateUpdate();
+    }
 
     public void SetFoV(float angle)
     {
