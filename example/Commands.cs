@@ -27,6 +27,7 @@ namespace Host
                     case "key": Press(words[1], 1, words.Contains("alt")); break;
                     case "hold": Press(words[1], int.Parse(words[2], Plain), words.Contains("alt")); break;
                     case "click": Click(words); break;
+                    case "wheel": Loop.Wheel(clicked ?? PageMiddle, number(1)); break;
                     case "set": Set(words[1], rest(2)); break;
                     case "screen": Screen(); break;
                     case "camera": CameraSaid(); break;
@@ -70,18 +71,25 @@ namespace Host
             Loop.Held.Clear();
         }
 
-        // A left click at a point, or on the middle of the text last drawn, on the next frame.
+        // Where the mouse was last clicked; the wheel turns there, else over the middle of Keystone's page (430 wide, 10
+        // from the screen's right).
+        Vector2? clicked;
+        static Vector2 PageMiddle => new Vector2(UnityEngine.Screen.width - 225, UnityEngine.Screen.height / 2f);
+
+        // A left click at a point, or on the middle of the text last drawn on the screen, on the next frame.
         void Click(string[] words)
         {
             if (words.Length == 3 && float.TryParse(words[1], out float x) && float.TryParse(words[2], out float y))
+                clicked = new Vector2(x, y);
+            else
             {
-                Loop.Click(new Vector2(x, y));
-                return;
+                string text = string.Join(" ", words.Skip(1));
+                var screen = new Rect(0, 0, UnityEngine.Screen.width, UnityEngine.Screen.height);
+                var found = Loop.Shown.LastOrDefault(d => d.Text != null && d.Text.Contains(text) && screen.Contains(d.Where.center));
+                if (found == null) { output.WriteLine("nothing on the screen says " + text); return; }
+                clicked = found.Where.center;
             }
-            string text = string.Join(" ", words.Skip(1));
-            var found = Loop.Shown.LastOrDefault(d => d.Text != null && d.Text.Contains(text));
-            if (found == null) output.WriteLine("nothing drawn says " + text);
-            else Loop.Click(found.Where.center);
+            Loop.Click(clicked.Value);
         }
 
         // A setting of the Cinema Camera page, as its control would set it: a choice by its index or its option.

@@ -13,7 +13,8 @@ public class BodyTests
     [Fact]
     public void PickingACameraSetsItsCurveLutEiNdRateAndShutterSteps()
     {
-        var s = Screens("key K alt", "set filter 5", "set fps 11", "set shutter 180", "set lutStrength 0.3", "set body 1", "frames 1",
+        // The page turned to its middle: the shutter down to the frame rate.
+        var s = Screens("key K alt", "wheel 14", "set filter 5", "set fps 11", "set shutter 180", "set lutStrength 0.3", "set body 1", "frames 1",
             "screen", "set body 2", "frames 1", "screen", "set body 9", "frames 1", "screen");
         foreach (var line in new[] { "Recorded as: ARRI LogC4", "LUT: ARRI LogC4 to Rec.709", "LUT strength: 1.00", "Film speed  ISO: 800",
             "Grey filter: 4.0 stops", "Frame rate: 120", "Shutter  1 /: 180 s" })
@@ -45,7 +46,7 @@ public class BodyTests
     public void AClickOnAValueListsTheCamerasStepsAndAClickOnOneSetsIt()
     {
         var s = Screens("set body 1", "frames 2", "click 800", "frames 1", "screen", "click EI 1600", "frames 1", "key K alt", "frames 1",
-            "screen", "click 1600", "frames 1", "click 640 200", "frames 1", "click PEAKING", "frames 1", "screen",
+            "screen", "click 1600", "frames 1", "click 640 200", "frames 1", "click PEAKING", "frames 2", "screen", "drawn",
             "set body 5", "set filter 2", "frames 2", "click EXT 0.6", "frames 2", "screen");
         Assert.Contains("text \"EI 160\"", s[1]);
         Assert.Contains("text \"EI 6400\"", s[1]);
@@ -53,7 +54,7 @@ public class BodyTests
         Assert.DoesNotContain("text \"EI 160\"", s[2]);
         // A click off the list closes it; Peaking toggles.
         Assert.DoesNotContain("text \"EI 160\"", s[3]);
-        Assert.Contains("\"Focus peaking: on\"", s[3]);
+        Assert.Contains("_GradePeak (1, ", s[3]);
         // The ALEXA 65 has no ND of its own: the filter reads EXT and opens nothing.
         Assert.Contains("text \"EXT 0.6\"", s[4]);
         Assert.DoesNotContain("text \"Clear\"", s[4]);

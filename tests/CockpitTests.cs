@@ -7,7 +7,7 @@ public class CockpitTests
     public void InsideTheLensIsTheCockpitsAndTheFocusIsOnTheCabinWall()
     {
         string said = Run.Host("set on true", "set cut 0", "frames 2", "inside on", "set move 2", "frames 120", "camera", "key K alt",
-            "frames 1", "screen", "inside off", "frames 5", "camera");
+            "wheel 100", "frames 1", "screen", "wheel -100", "frames 1", "screen", "inside off", "frames 5", "camera");
         var lenses = Run.Lines(said, "lens:");
         // The cockpit camera's 70° top to bottom is 17 mm on full frame; its wall mesh stands 0.8 m ahead.
         Assert.Contains("lens: on \"InternalCamera\": focal 17.14 mm", lenses[0]);

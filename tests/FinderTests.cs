@@ -21,7 +21,7 @@ public class FinderTests
     public void TheViewfinderPutsTheInterfaceAwayAndF2BringsItBack()
     {
         var screens = Screens("set on true", "frames 2", "key V alt", "frames 120", "screen", "pause on", "charge 0.5", "frames 31", "screen",
-            "ui show", "frames 1", "key K alt", "frames 1", "screen");
+            "ui show", "frames 1", "key K alt", "wheel 30", "frames 1", "screen");
         Assert.StartsWith(" hidden", screens[1]);
         // The frame's corner marks, the light, the mission's timecode, the row of settings and the battery.
         Assert.Contains("[20,20 36x2] [20,20 2x36]", screens[1]);
@@ -39,7 +39,7 @@ public class FinderTests
     [Fact]
     public void TheMeterReadsTheCamerasOwnPicture()
     {
-        var screens = Screens("set on true", "frames 2", "key V alt", "key K alt", "frames 30", "screen", "picture ramp", "frames 30",
+        var screens = Screens("set on true", "frames 2", "key V alt", "key K alt", "wheel 100", "frames 30", "screen", "picture ramp", "frames 30",
             "screen", "set meter 2", "frames 30", "screen", "set meter 0", "frames 30", "screen");
         // A flat grey of 0.5 is 0.22 of full light: 0.3 of a stop over 0.18's.
         Assert.Contains("The meter reads +0.3: the picture comes out 0.3 stops lighter than a middle grey.", screens[1]);

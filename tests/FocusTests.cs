@@ -20,7 +20,7 @@ public class FocusTests
     public void TheDepthOfFieldAt50mmF28FocusedAt10m()
     {
         string said = Run.Host("set focus 2", "set hand 10", "set rack 0", "set pull 20", "set on true", "frames 200",
-            "key K alt", "frames 1", "screen");
+            "key K alt", "wheel 100", "frames 1", "screen");
         Assert.Contains("In focus at 10.0 m; sharp from 7.5 m to 15.0 m.", said);
     }
 

@@ -51,7 +51,7 @@ public class LookTests
     [Fact]
     public void TheElevenLutsAreListedAfterNoneInNameOrder()
     {
-        var commands = new List<string> { "key K alt" };
+        var commands = new List<string> { "key K alt", "wheel 100" };
         for (int i = 0; i <= 12; i++) commands.AddRange(new[] { "set lut " + i, "frames 1", "screen" });
         var shown = Run.Lines(Run.Host(commands.ToArray()), "text \"LUT: ").Select(l => Run.Part(l, "LUT:", "\" at")).ToArray();
         Assert.Equal(new[] { "None", "ARRI LogC3 to Rec.709", "ARRI LogC4 to Rec.709", "Blackmagic Film Gen 5 to Rec.709",

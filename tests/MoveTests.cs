@@ -22,8 +22,8 @@ public class MoveTests
     [Fact]
     public void KeepingTheShipsSizeDrawsTheLensOutTo2400mmAndEndsPast250km()
     {
-        string said = Run.Host("set on true", "set cut 0", "frames 2", "key T alt", "ship velocity 0 200 0", "frames 60", "key K alt", "frames 1",
-            "screen", "camera", "ship velocity 0 5000 0", "frames 600", "camera", "frames 2500", "camera", "screen");
+        string said = Run.Host("set on true", "set cut 0", "frames 2", "key T alt", "ship velocity 0 200 0", "frames 60", "key K alt", "wheel 100",
+            "frames 1", "screen", "camera", "ship velocity 0 5000 0", "frames 600", "camera", "frames 2500", "camera", "wheel -100", "frames 1", "screen");
         Assert.Contains("The camera is staying where it was left, 206 m from the ship, its lens drawn out to follow.", said);
         var c = Run.Lines(said, "lens:");
         Assert.Contains("focal 2400.00 mm", c[1]);
@@ -43,7 +43,7 @@ public class MoveTests
     public void DriftingInOrbitGoesOnAtTheShipsSpeedAndABurnLeavesItBehind()
     {
         string said = Run.Host("set on true", "set cut 0", "frames 2", "ship orbit", "frames 2", "key T alt", "frames 60", "camera",
-            "ship velocity 0 0 0", "frames 60", "camera", "key K alt", "frames 1", "screen");
+            "ship velocity 0 0 0", "frames 60", "camera", "key K alt", "wheel 100", "frames 1", "screen");
         var c = Run.Lines(said, "camera at");
         Assert.Contains("from the ship, 30.0 m off", c[0]);
         Assert.Contains("the game's own update off", c[0]);
@@ -54,10 +54,10 @@ public class MoveTests
     [Fact]
     public void FlyingThePathGoesThroughItsPointsAndItsLensesAndLeavesTheLastLensSet()
     {
-        string said = Run.Host("set on true", "set cut 0", "frames 2", "key G alt", "frames 1", "key K alt", "frames 1", "screen",
+        string said = Run.Host("set on true", "set cut 0", "frames 2", "key G alt", "frames 1", "key K alt", "wheel 100", "frames 1", "screen",
             "click Put a point here", "frames 1", "set focal 100", "set move 2", "frames 60", "set move 0", "frames 1",
             "click Put a point here", "frames 1", "set focal 35", "set span 2", "click Fly it", "frames 2", "camera", "frames 59",
-            "camera", "frames 80", "camera", "click Stop", "frames 2", "screen");
+            "camera", "frames 80", "camera", "click Stop", "frames 2", "wheel -100", "frames 1", "screen");
         Assert.Contains("There is no path to fly yet: put a point or two first.", said);
         var lenses = Run.Lines(said, "lens:");
         Assert.Contains("focal 50.0", lenses[0]);
@@ -70,7 +70,7 @@ public class MoveTests
     public void TrackingFromAfarStandsOnTheGroundToTheSunsSideWithTheShipAThirdOfThePicture()
     {
         string said = Run.Host("set on true", "set cut 0", "set trackfar 0.5", "frames 2", "set move 5", "frames 180", "camera", "key K alt",
-            "frames 1", "screen");
+            "wheel 100", "frames 1", "screen");
         // The sun is to the north (+z) of the pad; a 7.6 m ship at 500 m fills a third of 2.6° through 526 mm.
         Assert.Contains("(0.00, 13.40, 499.87) from the ship, 500.0 m off", said);
         Assert.Contains("focal 526.26 mm", said);
@@ -95,15 +95,15 @@ public class MoveTests
     [Fact]
     public void TheShipIsFramedWithItsTargetElseTheNearestCraftElseThePadElseNothing()
     {
-        string said = Run.Host("set on true", "set cut 0", "frames 2", "key K alt", "target Home", "set move 7", "frames 2", "screen",
+        string said = Run.Host("set on true", "set cut 0", "frames 2", "key K alt", "wheel 100", "target Home", "set move 7", "frames 2", "screen",
             "target none", "frames 2", "screen", "ship velocity 0 3000 0", "frames 60", "screen", "set move 0", "ship orbit", "frames 2",
-            "set move 7", "frames 2", "screen");
+            "set move 7", "frames 2", "screen", "wheel -100", "frames 1", "screen");
         var screens = said.Split("the game's interface:");
         Assert.Contains("The camera has the ship and Home in the picture", screens[1]);
         Assert.Contains("The camera has the ship and Second Craft in the picture", screens[2]);
         Assert.Contains("The camera has the ship and the launch pad in the picture", screens[3]);
         Assert.Contains("There is nothing to frame with the ship", screens[4]);
-        Assert.Contains("\"Camera move: none\"", screens[4]);
+        Assert.Contains("\"Camera move: none\"", screens[5]);
     }
 
     [Fact]

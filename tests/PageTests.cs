@@ -10,10 +10,12 @@ public class PageTests
     [Fact]
     public void OnePageHoldsEverySetupsSettingsWithTheirDefaultsAndASecondFlightAddsNoneTwice()
     {
-        string said = Run.Host("key K alt", "frames 1", "screen", "flight", "frames 1", "screen");
+        // Each page read from its head, then turned to its foot.
+        string said = Run.Host("key K alt", "frames 1", "screen", "wheel 100", "frames 1", "screen", "flight", "wheel -100", "frames 1",
+            "screen", "wheel 100", "frames 1", "screen");
         var screens = said.Split("the game's interface:");
-        Assert.Equal(3, screens.Length);
-        foreach (var page in screens.Skip(1))
+        Assert.Equal(5, screens.Length);
+        foreach (var page in new[] { screens[1] + screens[2], screens[3] + screens[4] })
         {
             Assert.Equal(1, Count(page, "<b>Cinema Camera</b>  0.8.0"));
             // Cine.Setup's, with an advanced one marked, and its keys; Luts.Setup's; Bodies.Setup's.
@@ -39,7 +41,7 @@ public class PageTests
     [Fact]
     public void ThePanelReadsOutWhatTheCameraDoesAndSaysToSwitchItOnWhenOff()
     {
-        var screens = Run.Host("key K alt", "frames 1", "screen", "set on true", "set move 2", "frames 2", "screen")
+        var screens = Run.Host("key K alt", "wheel 100", "frames 1", "screen", "set on true", "set move 2", "wheel 100", "frames 2", "screen")
             .Split("the game's interface:");
         Assert.Contains("Switch the camera on, in flight, to set a path for the craft being flown.", screens[1]);
         Assert.Contains("The camera is going round the ship. 50 mm on full frame: 27.0° from top to bottom. In focus at 30.0 m; sharp from", screens[2]);

@@ -10,9 +10,9 @@ public class PathTests
     [Fact]
     public void PointsArePutTakenAwayAndClearedAndTheButtonGreysAtTwelve()
     {
-        var commands = new[] { "set on true", "frames 2", "key K alt", "frames 1", "click Put a point here", "frames 1", "screen",
+        var commands = new[] { "set on true", "frames 2", "key K alt", "wheel 100", "frames 1", "click Put a point here", "frames 1", "screen",
             "set move 2", "frames 30", "set move 0", "frames 1", "click Put a point here", "frames 1", "screen",
-            "click Take the last away", "frames 1", "screen", "click Clear", "frames 1", "screen" }.ToList();
+            "click Take the last away", "frames 1", "screen", "click Clear", "frames 1", "wheel 100", "frames 1", "screen" }.ToList();
         for (int i = 0; i < 12; i++) commands.AddRange(new[] { "click Put a point here", "frames 1" });
         commands.Add("screen");
         var screens = Run.Host(commands.ToArray()).Split("the game's interface:");
@@ -31,10 +31,10 @@ public class PathTests
     public void ThePathIsReadBackForTheSameCraftInANewFlightAndANewStart()
     {
         string root = Run.Folder();
-        string first = Run.In(root, "set on true", "frames 2", "key K alt", "frames 1", "click Put a point here", "frames 1",
+        string first = Run.In(root, "set on true", "frames 2", "key K alt", "wheel 100", "frames 1", "click Put a point here", "frames 1",
             "click Put a point here", "frames 1", "flight", "frames 2", "screen");
         Assert.Contains("For \"Test Ship\": 2 points", first.Split("the game's interface:")[1]);
-        string again = Run.In(root, "frames 2", "key K alt", "frames 1", "screen");
+        string again = Run.In(root, "frames 2", "key K alt", "wheel 100", "frames 1", "screen");
         Assert.Contains("For \"Test Ship\": 2 points", again);
     }
 }

@@ -1,6 +1,6 @@
 // A small working replacement of the Keystone mod (a settings-page library that cannot be had here): its own
-// behaviour, which opens and closes the pages with the modifier key and K and draws them at the screen's right, and
-// the helpers it hands out.
+// behaviour, which opens and closes the pages with the modifier key and K and draws them at the screen's right in a
+// view the mouse wheel scrolls, and the helpers it hands out.
 using UnityEngine;
 
 namespace Keystone
@@ -9,6 +9,7 @@ namespace Keystone
     public sealed class Window : MonoBehaviour
     {
         bool open;
+        Vector2 scroll;
 
         void Awake() => DontDestroyOnLoad(gameObject);
 
@@ -21,7 +22,9 @@ namespace Keystone
         {
             if (!open) return;
             GUILayout.BeginArea(new Rect(Screen.width - 440, 10, 430, Screen.height - 20));
+            scroll = GUILayout.BeginScrollView(scroll);
             foreach (var page in Kit.Pages) page.Draw();
+            GUILayout.EndScrollView();
             GUILayout.EndArea();
         }
     }

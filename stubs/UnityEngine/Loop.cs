@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     // The engine's loop, as the host runs it a frame at a time: Awake on AddComponent, Start before the first Update,
     // then Update, LateUpdate, each enabled camera's pre-cull and command buffers, and OnGUI for Layout, a queued
-    // click and Repaint; OnDestroy on Destroy.
+    // turn of the wheel, a queued click and Repaint; OnDestroy on Destroy.
     public static class Loop
     {
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -21,8 +21,11 @@ namespace UnityEngine
         public static readonly List<Drawn> Shown = new List<Drawn>();
         public static readonly List<KeyValuePair<Mesh, Material>> MeshesDrawn = new List<KeyValuePair<Mesh, Material>>();
         static Vector2? click;
+        static Vector2 wheelAt;
+        static float notches;
 
         public static void Click(Vector2 at) => click = at;
+        public static void Wheel(Vector2 at, float by) { wheelAt = at; notches = by; }
 
         internal static void Added(MonoBehaviour b)
         {
@@ -76,11 +79,13 @@ namespace UnityEngine
                 camera.Draw();
             }
             var events = new List<EventType> { EventType.Layout };
+            if (notches != 0) events.Add(EventType.ScrollWheel);
             if (click.HasValue) events.Add(EventType.MouseDown);
             events.Add(EventType.Repaint);
             foreach (var type in events)
             {
-                Event.current = new Event { type = type, mousePosition = click ?? default };
+                bool wheel = type == EventType.ScrollWheel;
+                Event.current = new Event { type = type, mousePosition = wheel ? wheelAt : click ?? default, delta = wheel ? new Vector2(0, notches) : default };
                 if (type == EventType.Repaint) Shown.Clear();
                 GUILayout.Reset();
                 GUI.color = Color.white;
@@ -88,6 +93,7 @@ namespace UnityEngine
                 Each("OnGUI");
             }
             click = null;
+            notches = 0;
             Down.Clear();
         }
 
