@@ -84,13 +84,16 @@ public class BodyTests
     [Fact]
     public void WhiteBalanceAndTintBecomeGainsThatKeepGreysBrightness()
     {
-        var drawn = Run.Host("set on true", "set peaking true", "set wb 3200", "frames 2", "drawn", "set wb 5600", "frames 1", "drawn")
-            .Split("drawn:");
+        var drawn = Run.Host("set on true", "set peaking true", "set wb 3200", "frames 2", "drawn", "set wb 5600", "set tint 4", "frames 1",
+            "drawn", "set tint -4", "frames 1", "drawn", "set tint 0", "frames 1", "drawn").Split("drawn:");
         var warm = Balance(drawn[1]);
         Assert.True(warm[2] > warm[0]);
         Assert.Equal(1f, 0.2126f * warm[0] + 0.7152f * warm[1] + 0.0722f * warm[2], 2);
         Assert.Equal(1f, warm[3]);
-        Assert.Equal(new[] { 1f, 1f, 1f, 0f }, Balance(drawn[2]));
+        // Magenta lowers green, green raises it.
+        Assert.True(Balance(drawn[2])[1] < 1f);
+        Assert.True(Balance(drawn[3])[1] > 1f);
+        Assert.Equal(new[] { 1f, 1f, 1f, 0f }, Balance(drawn[4]));
     }
 
     [Fact]

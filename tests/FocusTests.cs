@@ -6,14 +6,14 @@ public class FocusTests
     [Fact]
     public void TheFocusFollowsTheShipTheMiddleOrTheHand()
     {
-        var cameras = Run.Host("set on true", "frames 120", "camera", "set focus 1", "frames 60", "camera",
+        var cameras = Run.Host("block on", "set on true", "frames 120", "camera", "set focus 1", "frames 90", "camera",
             "set focus 0", "hold PageUp 30 alt", "key K alt", "frames 1", "screen").Split("camera at ");
-        // The ray from the lens meets the ship's tank short of its centre of mass, 30 m off.
-        Assert.Contains("focus 28.99 m", cameras[1]);
-        Assert.Contains("focus 28.99 m", cameras[2]);
+        // A wall halfway to the ship: the ship is still followed at its centre of mass, 30 m off; the middle is the wall.
+        Assert.Contains("focus 30.00 m", cameras[1]);
+        Assert.Contains("focus 11.98 m", cameras[2]);
         // Turned by hand: from the distance the focus was at, further.
         Assert.Contains("\"Focus on: by hand\"", cameras[2]);
-        Assert.Contains("\"Distance: 50.3 m\"", cameras[2]);
+        Assert.Contains("\"Distance: 20.8 m\"", cameras[2]);
     }
 
     [Fact]

@@ -52,11 +52,10 @@ public class LookTests
     public void TheElevenLutsAreListedAfterNoneInNameOrder()
     {
         var commands = new List<string> { "key K alt", "wheel 100" };
-        for (int i = 0; i <= 12; i++) commands.AddRange(new[] { "set lut " + i, "frames 1", "screen" });
+        for (int i = 0; i <= 11; i++) commands.AddRange(new[] { "set lut " + i, "frames 1", "screen" });
         var shown = Run.Lines(Run.Host(commands.ToArray()), "text \"LUT: ").Select(l => Run.Part(l, "LUT:", "\" at")).ToArray();
         Assert.Equal(new[] { "None", "ARRI LogC3 to Rec.709", "ARRI LogC4 to Rec.709", "Blackmagic Film Gen 5 to Rec.709",
             "Canon Log 2 to Rec.709", "Canon Log 3 to Rec.709", "Fujifilm F-Log to Rec.709", "Fujifilm F-Log2 to Rec.709",
-            "Nikon N-Log to Rec.709", "Panasonic V-Log to Rec.709", "RED Log3G10 to Rec.709", "Sony S-Log3 to Rec.709",
-            "Sony S-Log3 to Rec.709" }, shown);
+            "Nikon N-Log to Rec.709", "Panasonic V-Log to Rec.709", "RED Log3G10 to Rec.709", "Sony S-Log3 to Rec.709" }, shown);
     }
 }

@@ -112,7 +112,10 @@ public class MoveTests
         string said = Run.Host("set on true", "set cut 0", "frames 2", "key V alt", "set move 8", "frames 2", "ship velocity 0 10 0",
             "frames 60", "camera", "screen", "lose lamp", "frames 1", "screen", "ship velocity 0 0 0", "set move 0", "frames 5",
             "key T alt", "ship velocity 0 100 0", "frames 60", "set move 8", "frames 1", "screen");
-        Assert.Contains("(0.00, 2.99, -29.85) from the ship", said);
+        // Fixed to the part, out of the game's hands: the game's own camera would keep the same place.
+        string camera = Run.Lines(said, "camera at")[0];
+        Assert.Contains("(0.00, 2.99, -29.85) from the ship", camera);
+        Assert.EndsWith("the game's own update off", camera);
         Assert.Contains("text \"ON THE SHIP\"", said);
         var screens = said.Split("the game's interface:");
         Assert.Contains("text \"ITS PART IS GONE\"", screens[2]);

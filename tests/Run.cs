@@ -1,6 +1,7 @@
 // Runs the host as the player does: a game folder of its own (the repository's GameData in it), the commands on
-// its standard input, and what it prints.
+// its standard input, and what it prints. The game folders are removed when done with.
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,15 @@ using System.Linq;
 static class Run
 {
     static readonly string Repository = Find();
+    static readonly ConcurrentBag<string> Made = new ConcurrentBag<string>();
+
+    // Those a test kept for runs of its own, when the tests end.
+    static Run() => AppDomain.CurrentDomain.ProcessExit += (sender, e) => { foreach (var root in Made) Remove(root); };
+
+    static void Remove(string root)
+    {
+        if (Directory.Exists(root)) Directory.Delete(root, true);
+    }
 
     static string Find()
     {
@@ -23,11 +33,17 @@ static class Run
         Directory.CreateDirectory(root);
         var data = Path.Combine(Repository, "GameData");
         if (Directory.Exists(data)) Directory.CreateSymbolicLink(Path.Combine(root, "GameData"), data);
+        Made.Add(root);
         return root;
     }
 
-    // The host started in a new game folder, the commands given, and all it printed.
-    public static string Host(params string[] commands) => In(Folder(), commands);
+    // The host started in a new game folder, the commands given, and all it printed; the folder removed after.
+    public static string Host(params string[] commands)
+    {
+        string root = Folder();
+        try { return In(root, commands); }
+        finally { Remove(root); }
+    }
 
     // The same in a given game folder.
     public static string In(string root, params string[] commands)
