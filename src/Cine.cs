@@ -1498,10 +1498,10 @@ namespace CineCamera
             // Looking between the two.
             Vector3 toShip = (ship.CoM - at).normalized;
             Vector3 toOther = ((Vector3)target - at).normalized;
-            Vector3 aim = (toShip + toOther).normalized;
+            Vector3 aim = toShip + toOther;
             // The two directions more than about 138.6° apart (|sum|² < 0.5) have no middle to
             // look at, so the camera looks at the ship.
-            if (aim.sqrMagnitude < 0.5f) aim = toShip;
+            aim = aim.sqrMagnitude < 0.5f ? toShip : aim.normalized;
             Vector3 skyUp = Vector3.ProjectOnPlane(up, aim);
             Vector3 keptUp = Vector3.ProjectOnPlane(stayLook * Vector3.up, aim);
             float upright = Mathf.Clamp01((skyUp.magnitude - 0.05f) / 0.15f);

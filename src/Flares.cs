@@ -476,9 +476,9 @@ namespace CineCamera
 					// the centre.
 					float spikes = Mathf.Clamp01(Mathf.Pow(Mathf.Abs(Mathf.Cos(4f * e)), 48f)
 						/ (1f + 7f * R) * Mathf.Clamp01((1f - R) * 3f) + 0.3f * Mathf.Exp(-R * R * 40f));
-					// Octagon aperture: the distance to its edge along this direction.
-					float d = R * Mathf.Cos(22.5f * Mathf.Deg2Rad)
-						/ Mathf.Cos(Mathf.Repeat(e + 22.5f * Mathf.Deg2Rad, 45f * Mathf.Deg2Rad) - 22.5f * Mathf.Deg2Rad);
+					// Octagon aperture: how far out the point is, as a share of the way to its edge.
+					float d = R * Mathf.Cos(Mathf.Repeat(e + 22.5f * Mathf.Deg2Rad, 45f * Mathf.Deg2Rad) - 22.5f * Mathf.Deg2Rad)
+						/ Mathf.Cos(22.5f * Mathf.Deg2Rad);
 					// A ring brighter towards the octagon's edge, cut off between 0.88 and 0.98 of
 					// the way to it.
 					float soft = (0.55f + 0.45f * Mathf.SmoothStep(0.55f, 0.9f, d))
