@@ -144,8 +144,8 @@ namespace CineCamera
         }
 
         // A setting an older Keystone did not make reads as the value it would have had.
-        private static float Of(Keystone.Slider slider, float installed)
-            => slider != null ? (float)slider : installed;
+        private static float Of(Keystone.Slider slider, float otherwise)
+            => slider != null ? (float)slider : otherwise;
 
         /// <summary>
         /// How grainy a film speed is: as the square root of how far it is above the
@@ -161,13 +161,13 @@ namespace CineCamera
             // Grain goes as the square root of how many times the base ISO the film speed is, so
             // each stop faster multiplies it by √2 ≈ 1.41. With a base of 800, ISO 3200 gives √4 =
             // 2: a size of 0.1 and a darkening of 0.6.
-            float eyes = iso / baseIso;
+            float times = iso / baseIso;
             // From half the second base ISO upwards, the ratio is capped at 1.5 × iso / secondIso,
             // so the grain follows the second base from there. A second ISO of 0 or less means
             // none, and no cap.
             if (secondIso > 0f && iso >= 0.5f * secondIso)
-                eyes = Mathf.Min(eyes, 1.5f * iso / secondIso);
-            float grain = Mathf.Sqrt(eyes);
+                times = Mathf.Min(times, 1.5f * iso / secondIso);
+            float grain = Mathf.Sqrt(times);
             dark = 0.3f * grain;
             return 0.05f * grain;
         }
@@ -421,8 +421,8 @@ namespace CineCamera
             // T leaves a staying or drifting camera to none. From anything else it stays, or
             // drifts in space.
             if (Input.GetKeyDown(KeyCode.T)) move.Value = move.Value == Stay || move.Value == Drift
-                ? 0 : (InSpace(FlightGlobals.ActiveVessel) ? Drift : Stay);
-            if (Input.GetKeyDown(KeyCode.G)) move.Value = move.Value == Fly ? 0 : Fly;
+                ? Still : (InSpace(FlightGlobals.ActiveVessel) ? Drift : Stay);
+            if (Input.GetKeyDown(KeyCode.G)) move.Value = move.Value == Fly ? Still : Fly;
 
             // Pulling the focus by hand: taking it off the ship or the middle, at the
             // distance it was at, the first time.
@@ -498,12 +498,12 @@ namespace CineCamera
             // its path is read the next frame.
             if (flying != null && (flying != pathShip || flying.vesselName != pathShipName))
             {
-                if (holding == Fly) move.Value = 0;
+                if (holding == Fly) move.Value = Still;
                 else LoadPath(flying);
             }
             // A move is for outside the ship: asking for one inside drops to none.
             if (inside && move.Value != Still) move.Value = Still;
-            int want2 = flying == null || inside ? Still
+            int moveWanted = flying == null || inside ? Still
                 : move.Value == Stay || move.Value == Drift || move.Value == Fly
                     || move.Value == Track || move.Value == Chase || move.Value == Pair
                     || move.Value == Mount
@@ -512,7 +512,7 @@ namespace CineCamera
             // A change with a dissolve or through black first copies the last frame of
             // the move being left, and is made the frame after; where no copy can be
             // taken, it is made at once.
-            if (want2 != holding && cut.Value != 0 && !inside && !was && shotFrame < 0
+            if (moveWanted != holding && cut.Value != 0 && !inside && !was && shotFrame < 0
                 && Shoot(cam.mainCamera))
             {
                 // The change waits one frame. The copy is made by the buffer Shoot adds, only as
@@ -520,10 +520,10 @@ namespace CineCamera
                 // outside the cockpit, this frame and the last; otherwise the change is made at
                 // once.
                 shotFrame = Time.frameCount;
-                want2 = holding;
+                moveWanted = holding;
             }
-            else if (shotFrame == Time.frameCount) want2 = holding;   // copied this frame: made next frame
-            if (want2 != holding)
+            else if (shotFrame == Time.frameCount) moveWanted = holding;   // copied this frame: made next frame
+            if (moveWanted != holding)
             {
                 // A shot frame still set here means the copy exists, so the fade starts from it.
                 if (shotFrame >= 0) { fadeAge = 0f; Keystone.Kit.Log("Cinema Camera",
@@ -533,7 +533,7 @@ namespace CineCamera
                 if (holding != Still) Release(cam, !inside);
                 // A move that cannot be made drops the setting to none. The next frame then gives
                 // the camera back with no second change.
-                if (want2 != Still && !Hold(cam, flying, want2)) move.Value = Still;
+                if (moveWanted != Still && !Hold(cam, flying, moveWanted)) move.Value = Still;
             }
             else if (shotFrame >= 0 && shotFrame < Time.frameCount)
             { shotFrame = -1; Unshoot(); }
@@ -1268,16 +1268,16 @@ namespace CineCamera
                 || drawing.targetTexture != null) return;
             FlightCamera camera = FlightCamera.fetch;
             if (camera == null || camera.cameras == null) return;
-            bool ours = false;
+            bool found = false;
             for (int i = 0; i < camera.cameras.Length; i++)
             {
                 if (camera.cameras[i] == drawing)
                 {
-                    ours = true;
+                    found = true;
                     break;
                 }
             }
-            if (!ours || !keepable) return;
+            if (!found || !keepable) return;
             // Marked before the call, so a throw does not bring it back this frame. A throw turns
             // off both this and the keeping still of staying and tracking.
             mountDrawn = Time.frameCount;
@@ -2111,7 +2111,7 @@ namespace CineCamera
             if (GUILayout.Button("Put a point here", GUILayout.Width(150f))) told = PutPoint();
             GUI.enabled = enabled && !inside && (path.Points.Count > 0 || holding == Fly);
             if (GUILayout.Button(holding == Fly ? "Stop" : "Fly it", GUILayout.Width(110f)))
-                move.Value = holding == Fly ? 0 : Fly;
+                move.Value = holding == Fly ? Still : Fly;
             GUILayout.FlexibleSpace();
             GUILayout.EndHorizontal();
             GUILayout.BeginHorizontal();
