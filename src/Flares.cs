@@ -23,7 +23,7 @@ namespace CineCamera
 		private const float Least = 1e-6f;
 		// A tenth: of a second between line-of-sight tests, of the longest frame the easing
 		// takes, and of a beam's light seen from off its cone.
-		private const float Fullest = 0.1f;
+		private const float Tenth = 0.1f;
 		// The most lamps flared at once.
 		private const int MostLamps = 16;
 		// Ghost images per flared lamp.
@@ -49,7 +49,7 @@ namespace CineCamera
 			public float seen;        // the flare under way, eased towards whether the lamp is
 			                          //   in sight, so that it fades rather than switches
 			public float shown;       // this frame's answer
-			public float light0, off; // the light at the lens, and the angle off the beam's axis
+			public float atLens, off; // the light at the lens, and the angle off the beam's axis
 			public bool sight;        // the last line-of-sight test
 		}
 
@@ -77,18 +77,18 @@ namespace CineCamera
 			if (now - lookedAt > 1f) { lookedAt = now; Look(); }
 			// Whether a lamp can be seen from the lens is tested ten times a second, not
 			// every frame; the flare eases between the answers.
-			bool atLamps = now - linesAt > 0.1f;
+			bool atLamps = now - linesAt > Tenth;
 			if (atLamps) linesAt = now;
 			// The delta, clamped: it is what the flare eases by.
-			float dt = Mathf.Clamp(Time.unscaledDeltaTime, 0f, 0.1f);
+			float dt = Mathf.Clamp(Time.unscaledDeltaTime, 0f, Tenth);
 
 			Vector3 lens = camera.transform.position;
 			// The rays open up as the lens is stopped down past F/2.8.
-			float flat = Mathf.SmoothStep(0f, 1f, (fNumber - 2.8f) / 8f);
+			float opening = Mathf.SmoothStep(0f, 1f, (fNumber - 2.8f) / 8f);
 
 			// What the lamps are flaring against: the light of the scene, as a factor over
 			// night.
-			float left = SceneLight(lens);
+			float scene = SceneLight(lens);
 
 			order.Clear();
 			for (int index = 0; index < lamps.Count; index++)
@@ -126,16 +126,16 @@ namespace CineCamera
 					float across = (here.off - here.half) / (0.4f * here.half + 1f);
 					// An off-axis floor of a tenth holds up to 60° off the axis and is gone by
 					// 95°. The lamp takes whichever of the floor and the cone's light is larger.
-					lit = Mathf.Max(Fullest * Mathf.SmoothStep(1f, 0f, (here.off - 60f) / 35f),
+					lit = Mathf.Max(Tenth * Mathf.SmoothStep(1f, 0f, (here.off - 60f) / 35f),
 						here.gather * (here.off <= here.half ? 1f : Mathf.Exp(-across * across)));
 				}
 				// Inverse square: the same lamp at twice the distance gives a quarter of the
 				// light.
-				here.light0 = here.light.intensity * lit / (distance * distance);
+				here.atLens = here.light.intensity * lit / (distance * distance);
 				if (lit <= 0f) { here.seen = 0f; continue; } // nothing lit this way
 				// How far past the scene the light stands: zero at the least a light is read
 				// at and one at five tenfolds over it.
-				float span = Mathf.Clamp01(Mathf.Log(Mathf.Max(here.light0 / left, Least) / Least)
+				float span = Mathf.Clamp01(Mathf.Log(Mathf.Max(here.atLens / scene, Least) / Least)
 					/ Span);
 				// A flare is of the lamp seen past whatever stands in front of it. The line
 				// ends a little short of the lamp, towards the lens, and a hit on the lamp's
@@ -169,7 +169,7 @@ namespace CineCamera
 			// they stand after this call's Look.
 			for (int i = 0; i < order.Count && i < MostLamps; i++) showing.Add(order[i]);
 			drawAmount = amount;
-			drawRays = flat;
+			drawRays = opening;
 			drawCharacter = character;
 			int drawn = showing.Count;
 			// order is sorted biggest first, so order[0] is the brightest.
@@ -177,8 +177,8 @@ namespace CineCamera
 			Said = lamps.Count + " lamps known, " + order.Count + " in sight, " + drawn
 				+ " flared, " + cornersDrawn + " corners drawn last ("
 				+ (glow != null ? glow.shader.name + (glow.shader.isSupported ? "" : ", not supported") : "no material")
-				+ "); rays " + flat.ToString("F2") + "; the scene "
-				+ Mathf.Log10(left).ToString("F1") + " tenfolds over night"
+				+ "); rays " + opening.ToString("F2") + "; the scene "
+				+ Mathf.Log10(scene).ToString("F1") + " tenfolds over night"
 				+ (brightest != null ? "; the brightest a " + brightest.kind + " "
 					+ (brightest.glass.position - lens).magnitude.ToString("F0") + " m off"
 					+ (brightest.beamed ? ", " + brightest.off.ToString("F0")
@@ -211,17 +211,16 @@ namespace CineCamera
 			// the horizontal at the eye's height.
 			Vector3d from = (Vector3d)eye - body.position;
 			double distance = from.magnitude;
-			// 57.29578 is degrees per radian. This is the sun's angle above the plane square to
-			// the up direction at the eye.
-			float altitude = (float)(57.29578 * Mathf.Asin((float)Vector3d.Dot(
-				from / distance, (sun.position - (Vector3d)eye).normalized)));
+			// The sun's angle above the plane square to the up direction at the eye.
+			float altitude = Mathf.Rad2Deg * Mathf.Asin((float)Vector3d.Dot(
+				from / distance, (sun.position - (Vector3d)eye).normalized));
 			// The horizon's dip below that plane. For example, a body of radius 600 km seen from
 			// 610 km from its centre gives acos(0.984), about 10.4°. Inside the radius it is 0.
-			float projected = distance > body.Radius
-				? (float)(57.29578 * Mathf.Acos((float)(body.Radius / distance))) : 0f;
+			float dip = distance > body.Radius
+				? Mathf.Rad2Deg * Mathf.Acos((float)(body.Radius / distance)) : 0f;
 			// Four tenfolds between night and day, over twelve degrees of the sun's height
 			// about the horizon.
-			return Mathf.Pow(10f, 4f * Mathf.Clamp01((altitude + projected + 6f) / 12f));
+			return Mathf.Pow(10f, 4f * Mathf.Clamp01((altitude + dip + 6f) / 12f));
 		}
 
 		/// <summary>
@@ -248,7 +247,7 @@ namespace CineCamera
 			if (cam == null || cam != on || quads == null) return;
 			// Quad widths are divided by this and multiplied back when placed in the world, so
 			// each flare stays square on screen.
-			float cosAspect = Mathf.Max(0.2f, cam.aspect);
+			float aspect = Mathf.Max(0.2f, cam.aspect);
 			v.Clear(); uv.Clear(); tint.Clear(); corners.Clear();
 			foreach (var pick in showing)
 			{
@@ -261,19 +260,19 @@ namespace CineCamera
 				if (onscreen.z <= 0f) continue;
 				// The lamp's place on the screen, from -1 to 1 across.
 				Vector2 at = new Vector2(onscreen.x * 2f - 1f, onscreen.y * 2f - 1f);
-				Color lens = lamp.light.color;
+				Color colour = lamp.light.color;
 				// A glare runs from 0.03 wide at 0.25 strength for the faintest lamp to 0.33 wide
 				// at full strength for shown = 1.
-				Quad(at, GlareSize(shown), cosAspect, 0, lens * (drawAmount * GlareStrength(shown)));
+				Quad(at, GlareSize(shown), aspect, 0, colour * (drawAmount * GlareStrength(shown)));
 				// Rays appear once the lens is stopped down just past F/2.8.
 				if (drawRays > 0.01f)
-					Quad(at, RaysSize(shown), cosAspect, 1, lens * (drawAmount * RaysStrength(shown)));
+					Quad(at, RaysSize(shown), aspect, 1, colour * (drawAmount * RaysStrength(shown)));
 				// Ghosts, mirrored through the centre, for the brighter lamps only.
 				if (drawCharacter > 0.01f && shown > 0.3f)
 					for (int g = 0; g < Ghosts; g++)
-						Quad(at * GhostAt[g], GhostSize[g] * (0.8f + 0.4f * shown), cosAspect, 2,
-							new Color(lens.r * GhostTint[g].r, lens.g * GhostTint[g].g,
-								lens.b * GhostTint[g].b) * (drawAmount * 0.15f * shown * shown * drawCharacter));
+						Quad(at * GhostAt[g], GhostSize[g] * (0.8f + 0.4f * shown), aspect, 2,
+							new Color(colour.r * GhostTint[g].r, colour.g * GhostTint[g].g,
+								colour.b * GhostTint[g].b) * (drawAmount * 0.15f * shown * shown * drawCharacter));
 			}
 			// World space, a hair beyond the near clip plane: the heights and widths at that
 			// distance come from this camera's own field of view.
@@ -282,7 +281,7 @@ namespace CineCamera
 			// each vertex is not used.
 			float distance = Mathf.Max(0.05f, cam.nearClipPlane * 1.5f);
 			float tan = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
-			float tanSide = tan * cosAspect;
+			float tanSide = tan * aspect;
 			Vector3 center = c.position + c.forward * distance;
 			Vector3 right = c.right * (tanSide * distance);
 			Vector3 up = c.up * (tan * distance);
@@ -461,23 +460,22 @@ namespace CineCamera
 		{
 			// Three 128-pixel shapes side by side: the glare, the rays and the ghost.
 			var texture = new Texture2D(384, 128, TextureFormat.RGBA32, mips) { name = "Cinema Camera flare shapes", wrapMode = TextureWrapMode.Clamp, filterMode = mips ? FilterMode.Trilinear : FilterMode.Bilinear };
-			var n = texture;
 			var p = new Color[49152]; // 3 * 128 * 128
 			for (int y = 0; y < 128; y++)
 				for (int x = 0; x < 128; x++)
 				{
-					float t1 = (x + 0.5f) / 128f * 2f - 1f;
-					float t2 = (y + 0.5f) / 128f * 2f - 1f;
-					float R = (float)Math.Sqrt(t1 * t1 + t2 * t2);
-					float e = Mathf.Atan2(t2, t1);
+					float across = (x + 0.5f) / 128f * 2f - 1f;
+					float up = (y + 0.5f) / 128f * 2f - 1f;
+					float R = (float)Math.Sqrt(across * across + up * up);
+					float angle = Mathf.Atan2(up, across);
 					float glare = (Mathf.Clamp01(Mathf.Exp(-R * R * 45f) + 0.45f * Mathf.Exp(-R * 4.5f)
 						+ 0.15f * Mathf.Exp(-R * 1.8f))) * Mathf.Clamp01((1f - R) * 3f);
-					// |cos 4e| peaks every 45°, giving eight narrow spikes that thin out away from
+					// |cos 4·angle| peaks every 45°, giving eight narrow spikes that thin out away from
 					// the centre.
-					float spikes = Mathf.Clamp01(Mathf.Pow(Mathf.Abs(Mathf.Cos(4f * e)), 48f)
+					float spikes = Mathf.Clamp01(Mathf.Pow(Mathf.Abs(Mathf.Cos(4f * angle)), 48f)
 						/ (1f + 7f * R) * Mathf.Clamp01((1f - R) * 3f) + 0.3f * Mathf.Exp(-R * R * 40f));
 					// Octagon aperture: how far out the point is, as a share of the way to its edge.
-					float d = R * Mathf.Cos(Mathf.Repeat(e + 22.5f * Mathf.Deg2Rad, 45f * Mathf.Deg2Rad) - 22.5f * Mathf.Deg2Rad)
+					float d = R * Mathf.Cos(Mathf.Repeat(angle + 22.5f * Mathf.Deg2Rad, 45f * Mathf.Deg2Rad) - 22.5f * Mathf.Deg2Rad)
 						/ Mathf.Cos(22.5f * Mathf.Deg2Rad);
 					// A ring brighter towards the octagon's edge, cut off between 0.88 and 0.98 of
 					// the way to it.
@@ -490,8 +488,8 @@ namespace CineCamera
 					p[(y * 3 + 2) * 128 + x] = new Color(soft, soft, soft);
 				}
 			// Passing true frees the CPU copy, so the pixels cannot be read or set again.
-			n.SetPixels(p); n.Apply(mips, true);
-			return n;
+			texture.SetPixels(p); texture.Apply(mips, true);
+			return texture;
 		}
 
 		/// <summary>What the pass said last frame, for the inspector's status line.</summary>
@@ -511,8 +509,8 @@ namespace CineCamera
 		private static Camera on;
 		private static CameraEvent drawnAt;
 		private static Mesh quads;
-		private static Material glow, rays, ghost; // rays and ghost unused: one additive
-			// material draws every kind of flare
+		// One additive material draws every kind of flare.
+		private static Material glow;
 		// The quads' corners in world space, rebuilt each frame.
 		private static readonly List<Vector3> placed = new List<Vector3>();
 	}
