@@ -173,28 +173,28 @@ namespace CineCamera {
             Vector3 up = sp != null ? rp * Vector3.up : 2f * ui - uj;
             Vector3 uq = sq != null ? rq * Vector3.up : 2f * uj - ui;
 
-            Vector3 f1 = Spline( fp, fi, fj, fq, u );
-            Vector3 u1 = Spline( up, ui, uj, uq, u );
+            Vector3 forward = Spline( fp, fi, fj, fq, u );
+            Vector3 upward = Spline( up, ui, uj, uq, u );
             // If the blended forward vectors cancel out, the aim falls back to a plain slerp
             // between the two points.
-            Quaternion res = f1.sqrMagnitude > 1e-8f
-                ? Quaternion.LookRotation( f1.normalized,
-                                           u1.sqrMagnitude > 1e-8f ? u1.normalized : ui )
+            Quaternion relative = forward.sqrMagnitude > 1e-8f
+                ? Quaternion.LookRotation( forward.normalized,
+                                           upward.sqrMagnitude > 1e-8f ? upward.normalized : ui )
                 : Quaternion.Slerp( ri, rj, u );
 
             // The blended relative aim is put back onto the line of sight from the blended
             // position, not from either point.
-            aim = Looking( at ) * res;
+            aim = Looking( at ) * relative;
 
             // The lens is interpolated along its log, and held between the two points' own
             // values so nothing looks wider or narrower than either of them.
             float pj = Mathf.Log( si.Lens ), pk = Mathf.Log( sj.Lens );
             float pp = sp != null ? Mathf.Log( sp.Lens ) : 2f * pj - pk;
             float pq = sq != null ? Mathf.Log( sq.Lens ) : 2f * pk - pj;
-            float pl = Hermite( pp, pj, pk, pq, u );
+            float blended = Hermite( pp, pj, pk, pq, u );
             // Taking the log needs a positive lens. Read only admits points whose lens is above
             // zero.
-            lens = Mathf.Exp( Mathf.Clamp( pl, Mathf.Min( pj, pk ), Mathf.Max( pj, pk ) ) );
+            lens = Mathf.Exp( Mathf.Clamp( blended, Mathf.Min( pj, pk ), Mathf.Max( pj, pk ) ) );
         }
 
         // A centripetal Catmull-Rom spline between b and c, with a and d as the neighbours.
@@ -285,7 +285,7 @@ namespace CineCamera {
                         continue;
                     float[] v = new float[8];
                     for ( int j = 0; j < 8; j++ )
-                        v[j] = float.Parse( parts[j], System.Globalization.NumberStyles.Float, Plain );
+                        v[j] = float.Parse( parts[j], NumberStyles.Float, Plain );
                     Quaternion q = new Quaternion( v[3], v[4], v[5], v[6] );
                     float m = Mathf.Sqrt( q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w );
                     // These checks are written as !( x > y ) so that NaN also fails them. The aim

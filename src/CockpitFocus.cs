@@ -97,8 +97,8 @@ namespace CineCamera
 
 		private float Hit(Renderer piece, Ray ray)
 		{
-			MeshFilter local = piece.GetComponent<MeshFilter>();
-			Mesh mesh = local != null ? local.sharedMesh : null;
+			MeshFilter filter = piece.GetComponent<MeshFilter>();
+			Mesh mesh = filter != null ? filter.sharedMesh : null;
 			// The box entry stands in for the mesh. A box around the camera gives no answer rather
 			// than zero.
 			if (mesh == null || !mesh.isReadable)

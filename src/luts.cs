@@ -419,7 +419,7 @@ namespace CineCamera
             int w = smallWide, h = smallHigh;
             if (weights == null || weights.Length != w * h) weights = new float[w * h];
             float aspect = (float)w / h;
-            bool anySpot = false;
+            bool anyWeighed = false;
             for (int y = 0; y < h; ++y)
             for (int x = 0; x < w; ++x)
             {
@@ -437,11 +437,11 @@ namespace CineCamera
                     value = 0.15f + Mathf.Exp(-r2 / 0.3f);
                 }
                 weights[x + y * w] = value;
-                if (value > 0) anySpot = true;
+                if (value > 0) anyWeighed = true;
             }
             // With a small picture, no dot centre may fall inside the spot; the middle dot is then
             // used alone.
-            if (!anySpot) weights[w / 2 + h / 2 * w] = 1;
+            if (!anyWeighed) weights[w / 2 + h / 2 * w] = 1;
             weighedSpot = Spot;
             weighedShare = askedShare;
         }
