@@ -1079,12 +1079,12 @@ namespace CineCamera
             float k = s.K, w = s.Wide, pad = 10 * k, gap = 3 * k;
             // Six cells across with five gaps between them: on 1280 wide at k 1 each is 206.5
             // pixels.
-            float at = 58 * k, cell = (w - 2 * pad - 5 * gap) / 6, easel = s.Bottom - pad - at;
+            float cellHigh = 58 * k, cellWide = (w - 2 * pad - 5 * gap) / 6, cellsTop = s.Bottom - pad - cellHigh;
             string[] names = { "FPS", "EI", "Shutter", "ND", "Look", "WB" };
 
             for (int i = 0; i < 6; i++)
             {
-                var rect = new Rect(pad + i * (cell + gap), easel, cell, at);
+                var rect = new Rect(pad + i * (cellWide + gap), cellsTop, cellWide, cellHigh);
                 Box(rect, new Color(0.05f, 0.05f, 0.05f, 0.86f));
                 Say(rect.x + 9 * k, rect.y + 6 * k, names[i], 12.5f * k, White, edge: Edge.None, bold: false);
 
@@ -1104,30 +1104,30 @@ namespace CineCamera
                 }
             }
 
-            float slate = 24 * k, top2 = easel - gap - slate, size2 = 13 * k, from = top2 + (slate - size2 * 1.2f) * 0.5f;
-            Box(new Rect(pad, top2, w - 2 * pad, slate), new Color(0.05f, 0.05f, 0.05f, 0.78f));
+            float slate = 24 * k, slateTop = cellsTop - gap - slate, slateSize = 13 * k, from = slateTop + (slate - slateSize * 1.2f) * 0.5f;
+            Box(new Rect(pad, slateTop, w - 2 * pad, slate), new Color(0.05f, 0.05f, 0.05f, 0.78f));
 
             float next = pad + 8 * k;
-            var stateRect = new Rect(next, top2 + 4 * k, Width(s.Rec ? "Rec" : "Stby", size2) + 12 * k, slate - 8 * k);
+            var stateRect = new Rect(next, slateTop + 4 * k, Width(s.Rec ? "Rec" : "Stby", slateSize) + 12 * k, slate - 8 * k);
             Box(stateRect, s.Rec ? RecRed : new Color(0.15f, 0.55f, 0.2f, 1));
-            Say(stateRect.x + 6 * k, from, s.Rec ? "Rec" : "Stby", size2, White);
+            Say(stateRect.x + 6 * k, from, s.Rec ? "Rec" : "Stby", slateSize, White);
 
             next = stateRect.xMax + 14 * k;
-            next += Say(next, from, "TCG " + s.Clock, size2, White) + 22 * k;
-            next += Value(next, from, s.Format, size2, White, What.Format) + 16 * k;
-            next += Say(next, from, s.Body.Codec, size2, Dim) + 16 * k;
-            next += Value(next, from, Tool == 4 ? "Zebra " + Mathf.RoundToInt(ZebraLevel * 100) : "Zebra Off", size2, Tool == 4 ? Amber : Dim, What.Tool) + 16 * k;
-            Value(next, from, Peaking ? "Peaking On" : "Peaking Off", size2, Peaking ? Amber : Dim, What.Peaking);
+            next += Say(next, from, "TCG " + s.Clock, slateSize, White) + 22 * k;
+            next += Value(next, from, s.Format, slateSize, White, What.Format) + 16 * k;
+            next += Say(next, from, s.Body.Codec, slateSize, Dim) + 16 * k;
+            next += Value(next, from, Tool == 4 ? "Zebra " + Mathf.RoundToInt(ZebraLevel * 100) : "Zebra Off", slateSize, Tool == 4 ? Amber : Dim, What.Tool) + 16 * k;
+            Value(next, from, Peaking ? "Peaking On" : "Peaking Off", slateSize, Peaking ? Amber : Dim, What.Peaking);
 
             // charge and the media's room take the right end, then the iris
-            float at2 = w - pad - 8 * k;
+            float rightEnd = w - pad - 8 * k;
             // 12.0 V empty to 16.8 V full; the same scale Panasonic uses.
-            float end = at2 - (Say(at2, from, charge >= 0 ? (12 + 4.8f * charge).ToString("0.0", CultureInfo.InvariantCulture) + "V" : "DC IN", size2, White, 1) + 18 * k);
-            end -= Say(end, from, "A: " + Minutes(s.MediaMinutes), size2, White, 1) + 18 * k;
-            Value(end, from, IrisSaid(s.Maker, s.Iris), size2, White, What.Iris, 1);
+            float end = rightEnd - (Say(rightEnd, from, charge >= 0 ? (12 + 4.8f * charge).ToString("0.0", CultureInfo.InvariantCulture) + "V" : "DC IN", slateSize, White, 1) + 18 * k);
+            end -= Say(end, from, "A: " + Minutes(s.MediaMinutes), slateSize, White, 1) + 18 * k;
+            Value(end, from, IrisSaid(s.Maker, s.Iris), slateSize, White, What.Iris, 1);
 
             if (s.Doing.Length > 0)
-                Say(w * 0.5f, s.Top + 12 * k, s.Doing, size2, new Color(1, 1, 1, 0.75f), 0, Edge.Shadow);
+                Say(w * 0.5f, s.Top + 12 * k, s.Doing, slateSize, new Color(1, 1, 1, 0.75f), 0, Edge.Shadow);
         }
 
         // --- Sony FX (BURANO, FX9, FX6, FX3, FX30) ---
@@ -1161,25 +1161,25 @@ namespace CineCamera
             Value(right, next, Peaking ? "Peaking" : "Peaking Off", size, Peaking ? Amber : White, What.Peaking, 1, look);
             Say(column, 0.5f * (s.Top + s.Bottom) + 20 * k, "A  " + Minutes(s.MediaMinutes), size, White, edge: look);
 
-            float pick = 150 * k, up = 80 * k;
-            Histogram(new Rect(right - pick, s.Bottom - 64 * k - up, pick, up),
+            float histWide = 150 * k, histHigh = 80 * k;
+            Histogram(new Rect(right - histWide, s.Bottom - 64 * k - histHigh, histWide, histHigh),
                 new Color(0, 0, 0, 0.35f), new Color(1, 1, 1, 0.75f), White, false);
-            float third = s.Bottom - 30 * k, unit = third - 26 * k;
-            float near = Value(column, unit, "W:P " + Kelvin(s.Kelvin), size, White, What.Balance, edge: look);
-            Value(column + near + 10 * k, unit, TintSaid(s.Maker, s.Tint), size * 0.85f, White, What.Tint, edge: look);
-            Say(column, third, "TCG " + s.Clock, size, White, edge: look);
+            float bottomRow = s.Bottom - 30 * k, balanceRow = bottomRow - 26 * k;
+            float near = Value(column, balanceRow, "W:P " + Kelvin(s.Kelvin), size, White, What.Balance, edge: look);
+            Value(column + near + 10 * k, balanceRow, TintSaid(s.Maker, s.Tint), size * 0.85f, White, What.Tint, edge: look);
+            Say(column, bottomRow, "TCG " + s.Clock, size, White, edge: look);
             if (s.Body.Nd != null)
-                Value(0.22f * w, third, NdSaid(s.Maker, s.Nd), size, White, What.Nd, edge: look);
-            Value(0.33f * w, third, IrisSaid(s.Maker, s.Iris), size, White, What.Iris, edge: look);
-            Value(0.43f * w, third, (slog ? "EI " : "ISO ") + Mathf.RoundToInt(s.Speed), size, White, What.Speed, edge: look);
-            Value(0.58f * w, third, ShutterSaid(s), size, White, What.Shutter, edge: look);
+                Value(0.22f * w, bottomRow, NdSaid(s.Maker, s.Nd), size, White, What.Nd, edge: look);
+            Value(0.33f * w, bottomRow, IrisSaid(s.Maker, s.Iris), size, White, What.Iris, edge: look);
+            Value(0.43f * w, bottomRow, (slog ? "EI " : "ISO ") + Mathf.RoundToInt(s.Speed), size, White, What.Speed, edge: look);
+            Value(0.58f * w, bottomRow, ShutterSaid(s), size, White, What.Shutter, edge: look);
 
             // the exposure meter's scale, with its centre mark
-            float pin = 0.72f * w, span = 60 * k, level = third + 0.6f * size;
+            float pin = 0.72f * w, span = 60 * k, level = bottomRow + 0.6f * size;
             Box(new Rect(pin, level - 1 * k, span, 2 * k), White);
             Box(new Rect(pin + 0.5f * span - 1.5f * k, level - 6 * k, 3 * k, 12 * k), White);
 
-            Meters(right - 110 * k, third - 2 * k, 110 * k, 20 * k, k);
+            Meters(right - 110 * k, bottomRow - 2 * k, 110 * k, 20 * k, k);
 
             if (s.Doing.Length > 0)
                 Say(w * 0.5f, lines + 26 * k, s.Doing, 12.5f * k, new Color(1, 1, 1, 0.75f), 0, look);
@@ -1195,29 +1195,27 @@ namespace CineCamera
             var dim = new Color(0.6f, 0.6f, 0.6f, 1);
             Box(new Rect(0, s.Top, w, bar), top);
 
-            var cell = new List<KeyValuePair<string, KeyValuePair<string, What>>>();
-            cell.Add(Cell("FPS", RateSaid(s.Maker, s.Rate), What.Rate));
-            cell.Add(Cell("ISO", Mathf.RoundToInt(s.Speed).ToString(CultureInfo.InvariantCulture), What.Speed));
-            cell.Add(Cell("IRIS", IrisSaid(s.Maker, s.Iris), What.Iris));
-            cell.Add(Cell("SHUTTER", ShutterSaid(s), What.Shutter));
-            cell.Add(Cell("WB", Kelvin(s.Kelvin), What.Balance));
-            cell.Add(Cell("TINT", TintSaid(s.Maker, s.Tint), What.Tint));
-            // extra is the same list as cell, so the cells added below join the ones above.
-            var extra = cell;
+            var cells = new List<KeyValuePair<string, KeyValuePair<string, What>>>();
+            cells.Add(Cell("FPS", RateSaid(s.Maker, s.Rate), What.Rate));
+            cells.Add(Cell("ISO", Mathf.RoundToInt(s.Speed).ToString(CultureInfo.InvariantCulture), What.Speed));
+            cells.Add(Cell("IRIS", IrisSaid(s.Maker, s.Iris), What.Iris));
+            cells.Add(Cell("SHUTTER", ShutterSaid(s), What.Shutter));
+            cells.Add(Cell("WB", Kelvin(s.Kelvin), What.Balance));
+            cells.Add(Cell("TINT", TintSaid(s.Maker, s.Tint), What.Tint));
             if (s.Body.Nd != null)
-                extra.Add(Cell("ND", NdSaid(s.Maker, s.Nd), What.Nd));
-            extra.Add(Cell("RES", s.Format, What.Format));
-            extra.Add(Cell("CODEC", s.Body.Codec, What.None));
-            extra.Add(Cell("LOOK", s.Laid ? "IPP2 709" : "Log3G10", What.Look));
+                cells.Add(Cell("ND", NdSaid(s.Maker, s.Nd), What.Nd));
+            cells.Add(Cell("RES", s.Format, What.Format));
+            cells.Add(Cell("CODEC", s.Body.Codec, What.None));
+            cells.Add(Cell("LOOK", s.Laid ? "IPP2 709" : "Log3G10", What.Look));
 
             // Cells share the width equally, so a camera with ND has 10 narrower cells instead of
             // 9.
-            float width = (w - 20 * k) / extra.Count;
-            for (int i = 0; i < extra.Count; i++)
+            float width = (w - 20 * k) / cells.Count;
+            for (int i = 0; i < cells.Count; i++)
             {
                 float at = 10 * k + i * width;
                 if (i > 0) Box(new Rect(at - 1, s.Top + 8 * k, 1, bar - 16 * k), new Color(1, 1, 1, 0.18f));
-                Pair(at + 8 * k, s.Top + 5 * k, extra[i].Key, extra[i].Value.Key, extra[i].Value.Value, k, dim, White, 10, 16.5f);
+                Pair(at + 8 * k, s.Top + 5 * k, cells[i].Key, cells[i].Value.Key, cells[i].Value.Value, k, dim, White, 10, 16.5f);
             }
 
             float deep = 58 * k, lines = s.Bottom - deep;
@@ -1281,14 +1279,14 @@ namespace CineCamera
 
             Say(0.5f * w, s.Top + 0.5f * (bar - 24 * k * 1.2f), s.Clock, 24 * k, s.Rec ? RecRed : White, 0);
 
-            float right = w - 22 * k, cell = 30 * k, into = 15 * k;
-            float good = s.Top + 0.5f * bar - 0.5f * into;
-            Frame(new Rect(right - cell, good, cell, into), Mathf.Max(1, k), White);
-            Box(new Rect(right, good + 4 * k, 3 * k, into - 8 * k), White);
+            float right = w - 22 * k, cellWide = 30 * k, cellHigh = 15 * k;
+            float cellTop = s.Top + 0.5f * bar - 0.5f * cellHigh;
+            Frame(new Rect(right - cellWide, cellTop, cellWide, cellHigh), Mathf.Max(1, k), White);
+            Box(new Rect(right, cellTop + 4 * k, 3 * k, cellHigh - 8 * k), White);
             // The battery icon fills in proportion to charge.
-            if (charge >= 0) Box(new Rect(right - cell + 3 * k, good + 3 * k, (cell - 6 * k) * Mathf.Clamp01(charge), into - 6 * k), charge < 0.15f ? RecRed : White);
+            if (charge >= 0) Box(new Rect(right - cellWide + 3 * k, cellTop + 3 * k, (cellWide - 6 * k) * Mathf.Clamp01(charge), cellHigh - 6 * k), charge < 0.15f ? RecRed : White);
 
-            right -= cell + 8 * k;
+            right -= cellWide + 8 * k;
             right -= Say(right, s.Top + 0.5f * (bar - 15 * k * 1.2f), charge >= 0 ? Mathf.RoundToInt(charge * 100) + "%" : "DC", 15 * k, White, 1) + mark;
 
             // Pair draws from its left edge, so to right-align it the width is measured first.
@@ -1303,15 +1301,15 @@ namespace CineCamera
             widest = Mathf.Max(Width("ISO", 10.5f * k, false), Width(Mathf.RoundToInt(s.Speed).ToString(CultureInfo.InvariantCulture), 19 * k));
             Pair(right - widest, setting, "ISO", Mathf.RoundToInt(s.Speed).ToString(CultureInfo.InvariantCulture), What.Speed, k, dim, White, 10.5f, 19);
 
-            var pick = new Rect(18 * k, s.Bottom - 74 * k, 150 * k, 56 * k);
-            Histogram(pick, new Color(0, 0, 0, 0.55f), new Color(1, 1, 1, 0.85f), White, false);
+            var hist = new Rect(18 * k, s.Bottom - 74 * k, 150 * k, 56 * k);
+            Histogram(hist, new Color(0, 0, 0, 0.55f), new Color(1, 1, 1, 0.85f), White, false);
 
-            float left = pick.xMax + 16 * k, unit = s.Bottom - 58 * k;
-            Value(left, unit - 16 * k, s.Format + "  ·  " + s.Body.Codec, 11.5f * k, dim, What.Format, edge: Edge.Shadow, bold: false);
+            float left = hist.xMax + 16 * k, mediaLine = s.Bottom - 58 * k;
+            Value(left, mediaLine - 16 * k, s.Format + "  ·  " + s.Body.Codec, 11.5f * k, dim, What.Format, edge: Edge.Shadow, bold: false);
             float media = s.MediaMinutes;
             // Capped at 359999 s so it never reads past 99:59:59.
             int seconds = media < 0 ? 0 : (int)Mathf.Min(media * 60, 359999);
-            Say(left, unit + 2 * k, "CFE 1   " + (media < 0 ? "--:--:--"
+            Say(left, mediaLine + 2 * k, "CFE 1   " + (media < 0 ? "--:--:--"
                 : seconds / 3600 + ":" + (seconds / 60 % 60).ToString("00") + ":" + (seconds % 60).ToString("00")),
                 17 * k, White, edge: Edge.Shadow);
 
@@ -1328,8 +1326,8 @@ namespace CineCamera
             int mode = Tool;
             string sign = mode == 4 ? "ZEBRA " + Mathf.RoundToInt(ZebraLevel * 100) + "%" : "FALSE COLOR";
             // Chips are placed right to left, each one's width moving the next one along.
-            float styling = corner - (Chip(corner, shelf, sign, mode != 0, What.Tool, k) + 8 * k);
-            Chip(styling - (Chip(styling, shelf, "LUT", s.Laid, What.Look, k) + 8 * k), shelf, "FOCUS", Peaking, What.Peaking, k);
+            float lutRight = corner - (Chip(corner, shelf, sign, mode != 0, What.Tool, k) + 8 * k);
+            Chip(lutRight - (Chip(lutRight, shelf, "LUT", s.Laid, What.Look, k) + 8 * k), shelf, "FOCUS", Peaking, What.Peaking, k);
             Meters(w - 18 * k - 150 * k, s.Bottom - 40 * k, 150 * k, 22 * k, k);
 
             if (s.Doing.Length > 0)
@@ -1354,11 +1352,11 @@ namespace CineCamera
             float column = 18 * k, lines = s.Top + 10 * k;
             Edge edge = Edge.Outline;
 
-            var track = new Rect(column, lines + 1 * k, Width("A", size * 0.85f) + 8 * k, size * 1.1f);
-            Box(track, new Color(0.2f, 0.75f, 0.3f, 1));
-            Say(track.x + 4 * k, lines + 1.5f * k, "A", size * 0.85f, Color.black, edge: Edge.None);
-            float low = track.xMax + 6 * k;
-            Say(low + Say(low, lines, Minutes(s.MediaMinutes).Replace("min", " min"), size, White, edge: edge) + 12 * k,
+            var slot = new Rect(column, lines + 1 * k, Width("A", size * 0.85f) + 8 * k, size * 1.1f);
+            Box(slot, new Color(0.2f, 0.75f, 0.3f, 1));
+            Say(slot.x + 4 * k, lines + 1.5f * k, "A", size * 0.85f, Color.black, edge: Edge.None);
+            float afterSlot = slot.xMax + 6 * k;
+            Say(afterSlot + Say(afterSlot, lines, Minutes(s.MediaMinutes).Replace("min", " min"), size, White, edge: edge) + 12 * k,
                 lines + 2 * k, s.Body.Codec, size * 0.75f, White, edge: edge);
             Say(0.5f * w, lines, s.Rec ? "● REC" : "STBY", size, s.Rec ? RecRed : White, 0, edge);
             // A made-up runtime: full charge reads 200 min.
@@ -1381,28 +1379,28 @@ namespace CineCamera
             Value(right, lines + 26 * k, s.Format, size, White, What.Format, 1, edge);
             Say(right, lines + 49 * k, "YCC422 10 bit", size, White, 1, edge);
 
-            float slate = s.Bottom - 28 * k, lastrow = slate - 26 * k;
+            float slate = s.Bottom - 28 * k, meterRow = slate - 26 * k;
 
             // the exposure meter, graded in thirds of a stop from -2 to +2
             float travel = 120 * k, middle = 0.5f * w, thin = Mathf.Max(1, Mathf.Round(k));
             Say(column, slate - 26 * k, "A001C001", size, White, edge: edge);
-            Box(new Rect(middle - travel, lastrow + 8 * k, 2 * travel, thin), White);
+            Box(new Rect(middle - travel, meterRow + 8 * k, 2 * travel, thin), White);
             // Thirteen ticks, one per third of a stop from -2 to +2, with long ones at whole
             // stops.
             for (int i = -6; i <= 6; i++)
             {
-                float long_ = (i % 3 == 0 ? 8 : 4) * k;
-                Box(new Rect(middle + i * travel / 6 - 0.5f * thin, lastrow + 8 * k - long_, thin, long_), White);
+                float tall = (i % 3 == 0 ? 8 : 4) * k;
+                Box(new Rect(middle + i * travel / 6 - 0.5f * thin, meterRow + 8 * k - tall, thin, tall), White);
             }
-            Say(middle - travel - 6 * k, lastrow, "-", size, White, 1, edge: edge);
-            Say(middle + travel + 6 * k, lastrow, "+", size, White, -1, edge: edge);
+            Say(middle - travel - 6 * k, meterRow, "-", size, White, 1, edge: edge);
+            Say(middle + travel + 6 * k, meterRow, "+", size, White, -1, edge: edge);
             float reading = running != null ? running.scope.Reading : float.NaN;
             if (!float.IsNaN(reading))
-                Box(new Rect(middle + Mathf.Clamp(reading, -2.2F, 2.2F) * travel / 2 - 2 * k, lastrow + 11 * k, 4 * k, 9 * k),
+                Box(new Rect(middle + Mathf.Clamp(reading, -2.2F, 2.2F) * travel / 2 - 2 * k, meterRow + 11 * k, 4 * k, 9 * k),
                     Mathf.Abs(reading) > 2 ? Amber : White);
 
-            float offs = 0.22f * w, speck = Value(offs, slate, Kelvin(s.Kelvin), size, White, What.Balance, edge: edge);
-            Value(offs + speck + 8 * k, slate, TintSaid(s.Maker, s.Tint), size, White, What.Tint, edge: edge);
+            float balanceX = 0.22f * w, kelvinWide = Value(balanceX, slate, Kelvin(s.Kelvin), size, White, What.Balance, edge: edge);
+            Value(balanceX + kelvinWide + 8 * k, slate, TintSaid(s.Maker, s.Tint), size, White, What.Tint, edge: edge);
             if (s.Body.Nd != null)
                 Value(0.38f * w, slate, NdSaid(s.Maker, s.Nd), size, White, What.Nd, edge: edge);
             Value(0.54f * w, slate, IrisSaid(s.Maker, s.Iris), size, White, What.Iris, edge: edge);
@@ -1419,41 +1417,41 @@ namespace CineCamera
         {
             // VariCam: status along the top and settings along the bottom, each advanced by its
             // drawn width.
-            float k = s.K, w = s.Wide, size = 13.5f * k, left = 16 * k, max = 16 * k;
+            float k = s.K, w = s.Wide, size = 13.5f * k, left = 16 * k, gap = 16 * k;
             float right = w - 16 * k, top = s.Top + 8 * k;
             Edge edge = Edge.Outline;
             var c = CultureInfo.InvariantCulture;
 
-            float next = left + Say(left, top, "A001C003", size, White, edge: edge) + max;
-            next += Value(next, top, s.Format, size, White, What.Format, edge: edge) + max;
-            next += Value(next, top, RateSaid(s.Maker, s.Rate) + "p", size, White, What.Rate, edge: edge) + max;
-            next += Value(next, top, s.Laid ? "V-709" : "V-Log", size, White, What.Look, edge: edge) + max;
-            next += Say(next, top, s.Body.Codec, size, White, edge: edge) + max;
+            float next = left + Say(left, top, "A001C003", size, White, edge: edge) + gap;
+            next += Value(next, top, s.Format, size, White, What.Format, edge: edge) + gap;
+            next += Value(next, top, RateSaid(s.Maker, s.Rate) + "p", size, White, What.Rate, edge: edge) + gap;
+            next += Value(next, top, s.Laid ? "V-709" : "V-Log", size, White, What.Look, edge: edge) + gap;
+            next += Say(next, top, s.Body.Codec, size, White, edge: edge) + gap;
             Dot(next + 4 * k, top + 0.6f * size, 8 * k, s.Rec ? RecRed : White);
             Say(next + 12 * k, top, Minutes(s.MediaMinutes), size, White, edge: edge);
             float end = right - (Say(right, top, charge >= 0 ? (12 + 4.8f * charge).ToString("0.0", c) + "V" : "DC IN", size,
-                charge >= 0 && charge < 0.15f ? RecRed : White, 1, edge) + max);
+                charge >= 0 && charge < 0.15f ? RecRed : White, 1, edge) + gap);
             Say(end, top, "TC " + s.Clock, size, White, 1, edge);
             Value(right, top + 24 * k, Tool == 4 ? "ZEBRA " + Mathf.RoundToInt(ZebraLevel * 100) + "%" : "ZEBRA OFF", size,
                 Tool == 4 ? Amber : White, What.Tool, 1, edge);
             Value(right, top + 46 * k, Peaking ? "PEAKING" : "PEAKING OFF", size, Peaking ? Amber : White, What.Peaking, 1, edge);
 
-            float thick = s.Bottom - 24 * k;
-            next = left + Value(left, thick, RateSaid(s.Maker, s.Rate) + "fps", size, White, What.Rate, edge: edge) + max;
-            next += Value(next, thick, ShutterSaid(s), size, White, What.Shutter, edge: edge) + max;
-            next += Value(next, thick, "ISO" + Mathf.RoundToInt(s.Speed), size, White, What.Speed, edge: edge) + max;
-            next += Value(next, thick, "A" + Kelvin(s.Kelvin), size, White, What.Balance, edge: edge);
-            next += Value(next, thick, TintSaid(s.Maker, s.Tint), size, White, What.Tint, edge: edge) + max;
-            next += Value(next, thick, IrisSaid(s.Maker, s.Iris), size, White, What.Iris, edge: edge) + max;
-            next += Say(next, thick, Metres(s.Focus).Replace(" ", ""), size, s.Sharp ? White : Amber, edge: edge) + max;
-            Say(next, thick, s.Lens.ToString("0.0", c) + "mm", size, White, edge: edge);
-            Value(right, thick, NdSaid(s.Maker, s.Nd), size, White, What.Nd, 1, edge: edge);
+            float bottomRow = s.Bottom - 24 * k;
+            next = left + Value(left, bottomRow, RateSaid(s.Maker, s.Rate) + "fps", size, White, What.Rate, edge: edge) + gap;
+            next += Value(next, bottomRow, ShutterSaid(s), size, White, What.Shutter, edge: edge) + gap;
+            next += Value(next, bottomRow, "ISO" + Mathf.RoundToInt(s.Speed), size, White, What.Speed, edge: edge) + gap;
+            next += Value(next, bottomRow, "A" + Kelvin(s.Kelvin), size, White, What.Balance, edge: edge);
+            next += Value(next, bottomRow, TintSaid(s.Maker, s.Tint), size, White, What.Tint, edge: edge) + gap;
+            next += Value(next, bottomRow, IrisSaid(s.Maker, s.Iris), size, White, What.Iris, edge: edge) + gap;
+            next += Say(next, bottomRow, Metres(s.Focus).Replace(" ", ""), size, s.Sharp ? White : Amber, edge: edge) + gap;
+            Say(next, bottomRow, s.Lens.ToString("0.0", c) + "mm", size, White, edge: edge);
+            Value(right, bottomRow, NdSaid(s.Maker, s.Nd), size, White, What.Nd, 1, edge: edge);
 
             float reading = running != null ? running.scope.Reading : float.NaN;
             if (!float.IsNaN(reading))
-                Say(0.5f * w, thick - 24 * k, (reading >= 0 ? "+" : "") + reading.ToString("0.0", c) + "STOP", size, White, 0, edge);
+                Say(0.5f * w, bottomRow - 24 * k, (reading >= 0 ? "+" : "") + reading.ToString("0.0", c) + "STOP", size, White, 0, edge);
 
-            Waveform(new Rect(right - 150 * k, thick - 100 * k, 150 * k, 72 * k), new Color(0, 0, 0, 0.45f), White);
+            Waveform(new Rect(right - 150 * k, bottomRow - 100 * k, 150 * k, 72 * k), new Color(0, 0, 0, 0.45f), White);
             if (s.Doing.Length > 0)
                 Say(w * 0.5f, top + 24 * k, s.Doing, 12 * k, new Color(1, 1, 1, 0.75f), 0, edge);
         }
