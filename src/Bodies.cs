@@ -290,9 +290,9 @@ namespace CineCamera
         /// <summary>
         /// Found by key in Setup; any of them may be null, and every reader checks for that.
         /// </summary>
-        static Choice body, rate, tool, finder, focusMode, meterMode;
+        static Choice body, rate, tool, finder, focusMode;
         static Slider balance, tint, zebra, shutter, speed, filter, stop, focal, hand;
-        static Toggle cameraOn, peaking;
+        static Toggle peaking;
         static Mod mod;
 
         /// <summary>
@@ -388,7 +388,6 @@ namespace CineCamera
             {
                 switch (s.Key)
                 {
-                    case "on": cameraOn = s as Toggle; break;
                     case "shutter": shutter = s as Slider; break;
                     case "iso": speed = s as Slider; break;
                     case "filter": filter = s as Slider; break;
@@ -397,7 +396,6 @@ namespace CineCamera
                     case "hand": hand = s as Slider; break;
                     case "finder": finder = s as Choice; break;
                     case "focus": focusMode = s as Choice; break;
-                    case "meter": meterMode = s as Choice; break;
                     case "body": body = s as Choice; break;
                     case "fps": rate = s as Choice; break;
                     case "wb": balance = s as Slider; break;

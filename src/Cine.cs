@@ -309,7 +309,7 @@ namespace CineCamera
                 shot = null;
             }
             // Cleared only while the page still shows this instance's panel.
-            if (mod != null && mod.Panel == (Action)Panel) mod.Panel = null;
+            if (mod != null && mod.Panel == Panel) mod.Panel = null;
         }
 
         private void Hidden() => hidden = true;

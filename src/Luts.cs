@@ -206,7 +206,7 @@ namespace CineCamera
             bool reads = lut != null && lutPick > 0;
             // The mode vector is (log choice, 1 if a LUT is read, strength, the LUT's size or 2).
             material.SetVector(idMode, new Vector4(log, reads ? 1 : 0, level, reads ? lutSize : 2));
-            material.SetTexture(idLut, reads ? (Texture)lut : (Texture)blank);
+            material.SetTexture(idLut, reads ? lut : blank);
             material.SetVector(idBalance, balance);
             // z is a phase that repeats every 1.25 s: at 2 s, 1.6 mod 1 gives 0.6.
             material.SetVector(idTool, new Vector4(tool, Bodies.ZebraLevel, Time.unscaledTime * 0.8f % 1, 0));
