@@ -25,7 +25,7 @@ namespace CineCamera
         private const int Still = 0, Stay = 1, Circle = 2, Drift = 3, Fly = 4, Track = 5,
             Chase = 6, Pair = 7, Mount = 8;
         // The most points a path holds.
-        private const int MostPoints = 12;
+        private const int MostPoints = CinePath.Most;
         private static readonly string[] Sensors = { "full frame", "super 35", "IMAX 70 mm" };
         private static readonly float[] SensorHigh = { 24f, 18.66f, 52.63f };
         private static readonly string[] Bars = { "none", "1.85 : 1", "2.39 : 1" };
